@@ -828,6 +828,7 @@ public class PlayerController : MonoBehaviour
 
 	public void ActionItemFirst(bool force = false)
 	{
+		SetDest (gm.items.GetNearestItem (transform.position));
 	}
 
     private void OnValidate()

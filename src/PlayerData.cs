@@ -13,6 +13,14 @@ public class PlayerData
         MAX
     }
 
+    /// <summary>
+    /// Orders for GetScore; EXP reads as "use ResultOrder".
+    /// </summary>
+    public enum ScoreID
+    {
+        EXP = 0
+    }
+
 	[SerializeField]
 	public int ID;
 

@@ -46,6 +46,10 @@ public class TestBomb : MonoBehaviour {
     public void ResetBomb()
     {
         niku.transform.position = posNiku;
+        // HitNiku hides the meat and the bomb hides itself after exploding, so both are shown again
+        // before the drop, as ItemManager.AddBombOne does for its bombs.
+        niku.SetActive(true);
+        bomb.gameObject.SetActive(true);
         bomb.SpwarnBomb(Vector3.up*3);
     }
 
