@@ -128,9 +128,7 @@ public class JobTests
         var gm = Scene.Round();
         var player = gm.pm.PlayerCtrl;
         var bombs = Host.All<BombHandler>().Where(b => b.transform.parent == Scene.Get<GameObject>(gm.items, "parentBomb").transform).ToList();
-        var bomb = bombs[0];
-        bomb.gameObject.SetActive(true);
-        bomb.SpwarnBomb(new Vector3(2, 3, 0));
+        var bomb = Scene.DropBomb(gm, 0, new Vector3(2, 3, 0));
         var meat = Scene.Get<List<GameObject>>(gm.items, "itemPool")[9];
         Host.Run(4.1f);
         Assert.Equal(3, bombs.Count(b => b.gameObject.activeSelf));

@@ -114,9 +114,7 @@ public class RuleTests
     public void BombHandler_BlinksFasterThenEndsQuietlyOffTheStage()
     {
         var gm = Scene.Round();
-        var bomb = Scene.Get<List<BombHandler>>(gm.items, "bombPool")[0];
-        bomb.gameObject.SetActive(true);
-        bomb.SpwarnBomb(new Vector3(0, 3, 0));
+        var bomb = Scene.DropBomb(gm, 0, new Vector3(0, 3, 0));
         var psArea = Scene.Get<ParticleSystem>(bomb, "psArea");
         Host.Run(1f);
         Assert.Equal(1f, psArea.main.simulationSpeed, 2);
@@ -125,9 +123,7 @@ public class RuleTests
         Host.Run(1.6f);
         Assert.Equal(4f, psArea.main.simulationSpeed, 2);
 
-        var far = Scene.Get<List<BombHandler>>(gm.items, "bombPool")[1];
-        far.gameObject.SetActive(true);
-        far.SpwarnBomb(new Vector3(20, 3, 0));
+        var far = Scene.DropBomb(gm, 1, new Vector3(20, 3, 0));
         Host.Run(2f);
         Assert.False(far.gameObject.activeSelf);
         Assert.False(Scene.Get<ParticleSystem>(far, "psBomb").gameObject.activeSelf);
@@ -138,9 +134,7 @@ public class RuleTests
     public void BombHandler_TriggerExplodesAfterTheSwell()
     {
         var gm = Scene.Round();
-        var bomb = Scene.Get<List<BombHandler>>(gm.items, "bombPool")[0];
-        bomb.gameObject.SetActive(true);
-        bomb.SpwarnBomb(new Vector3(0, 3, 0));
+        var bomb = Scene.DropBomb(gm, 0, new Vector3(0, 3, 0));
         bomb.Trigger();
         var psBomb = Scene.Get<ParticleSystem>(bomb, "psBomb");
         Host.Run(0.25f);
@@ -239,7 +233,7 @@ public class RuleTests
         Assert.True(Scene.Get<bool>(cpu, "OnGround"));
         cpu.ApplyForce(cpu.transform.position + new Vector3(-1, 0, 0), 1);
         cpu.ApplyForce(cpu.transform.position + new Vector3(-1, 5, 0), 1);
-        Assert.Equal(50f * Mathf.Sqrt(2), Scene.Get<Vector3>(cpu, "recordForce").magnitude, 2);
+        Assert.Equal(50f * (float)System.Math.Sqrt(2), Scene.Get<Vector3>(cpu, "recordForce").magnitude, 2);
         cpu.IsFromPlayer = true;
         cpu.ForceFromID = 0;
         Host.Run(0.2f);

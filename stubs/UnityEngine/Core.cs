@@ -409,7 +409,7 @@ namespace UnityEngine
         public static int height { get { return 1920; } }
     }
 
-    public enum KeyCode { None, Space, Return, Escape, A, S, T }
+    public enum KeyCode { None, Space, Escape }
 
     public static class Input
     {
@@ -433,7 +433,6 @@ namespace UnityEngine
         public static void LogFormat(string format, params object[] args) { Host.Write("Log", string.Format(format, args)); }
         public static void LogWarningFormat(string format, params object[] args) { Host.Write("Warning", string.Format(format, args)); }
         public static void LogErrorFormat(string format, params object[] args) { Host.Write("Error", string.Format(format, args)); }
-        public static void LogError(object message) { Host.Write("Error", Convert.ToString(message)); }
     }
 
     public static class Application

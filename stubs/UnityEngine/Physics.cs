@@ -68,8 +68,6 @@ namespace UnityEngine
     public struct Bounds
     {
         public Vector3 min, max;
-        public Bounds(Vector3 center, Vector3 size) { min = center - size * 0.5f; max = center + size * 0.5f; }
-        public Vector3 center { get { return (min + max) * 0.5f; } }
         public Vector3 size { get { return max - min; } }
         public Vector3 ClosestPoint(Vector3 p) { return Vector3.Max(min, Vector3.Min(max, p)); }
         internal bool Touches(Bounds o, float eps)
@@ -83,7 +81,7 @@ namespace UnityEngine
         public bool isTrigger;
         public bool enabled = true;
         public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
-        public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
+        public virtual Bounds bounds { get { return new Bounds { min = transform.position, max = transform.position }; } }
         public Vector3 ClosestPointOnBounds(Vector3 position) { return bounds.ClosestPoint(position); }
         internal bool Active { get { return enabled && !destroyed && gameObject.activeInHierarchy; } }
     }
@@ -119,12 +117,10 @@ namespace UnityEngine
     public class Collision
     {
         public readonly GameObject gameObject;
-        public readonly Collider collider;
         public readonly ContactPoint[] contacts;
         internal Collision(Collider self, Collider other, Vector3 point)
         {
             gameObject = other.gameObject;
-            collider = other;
             contacts = new[] { new ContactPoint { point = point, thisCollider = self, otherCollider = other } };
         }
     }
