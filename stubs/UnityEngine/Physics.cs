@@ -142,22 +142,22 @@ namespace UnityEngine
         internal static void Step(float dt)
         {
             var colliders = ActiveColliders();
-            var statics = colliders.Where(c => !c.isTrigger && c.attachedRigidbody == null).ToList();
+            var solids = colliders.Where(c => !c.isTrigger).ToLookup(c => c.attachedRigidbody);
+            var statics = solids[null].ToList();
             foreach (var rb in Host.components.OfType<Rigidbody>().ToList())
             {
                 if (rb.destroyed || rb.isKinematic || !rb.gameObject.activeInHierarchy || rb.HasBodyAbove()) continue;
                 if (rb.useGravity) rb.velocity += new Vector3(0, Gravity * dt, 0);
                 rb.velocity *= Mathf.Clamp01(1f - rb.drag * dt);
                 rb.transform.position += rb.velocity * dt;
-                Rest(rb, colliders, statics, dt);
+                Rest(rb, solids[rb].ToList(), statics, dt);
             }
             SendContacts(colliders);
         }
 
         /// <summary>A body on a solid collider without a Rigidbody is pushed out of it, stops falling and slides to a halt.</summary>
-        static void Rest(Rigidbody rb, List<Collider> colliders, List<Collider> statics, float dt)
+        static void Rest(Rigidbody rb, List<Collider> own, List<Collider> statics, float dt)
         {
-            var own = colliders.Where(c => !c.isTrigger && c.attachedRigidbody == rb).ToList();
             if (own.Count == 0) return;
             Bounds b = own[0].bounds;
             foreach (var c in own.Skip(1)) b = new Bounds { min = Vector3.Min(b.min, c.bounds.min), max = Vector3.Max(b.max, c.bounds.max) };
