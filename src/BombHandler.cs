@@ -330,6 +330,7 @@ public class BombHandler : MonoBehaviour
         psLine.gameObject.SetActive(false);
         psBomb.gameObject.SetActive(false);
 
+        LeanTween.cancel(bomb.gameObject);
         bomb.transform.localScale = Vector3.one;
         bomb.transform.position = pos;
 

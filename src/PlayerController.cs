@@ -669,6 +669,7 @@ public class PlayerController : MonoBehaviour
 	{
 		AgentSwitch = false;
         IsFromPlayer = false;
+        ForceFromID = -1;
 		
 		if (IsPlayer)
 		{

@@ -132,15 +132,20 @@ public class JobTests
         var meat = Scene.Get<List<GameObject>>(gm.items, "itemPool")[9];
         Host.Run(4.1f);
         Assert.Equal(3, bombs.Count(b => b.gameObject.activeSelf));
+        // Fighters walking by push the bomb and eat meat, so the meat and the player are put beside it as it swells.
+        var bombBody = bomb.transform.GetChild(0).gameObject;
+        Assert.True(Scene.RunUntil(() => Scene.Get<ParticleSystem>(bomb, "psLine").gameObject.activeSelf, 1f));
+        var at = bombBody.transform.position;
+        Scene.Get<List<GameObject>>(gm.items, "itemPool").ForEach(i => i.SetActive(false));
         meat.SetActive(true);
-        meat.transform.position = new Vector3(3, 0.25f, 2);
-        gm.pm.CpuRefreshAction();
-        player.transform.position = new Vector3(0, 0.4f, 0);
+        meat.transform.position = new Vector3(at.x + 1, 0.25f, at.z + 2);
+        player.transform.position = new Vector3(at.x - 2, 0.4f, at.z);
         player.Data.Level = 3;
         player.GetComponent<TailHandler>().UpdateTail(3);
-        var bombBody = bomb.transform.GetChild(0).gameObject;
-        Assert.True(Scene.RunUntil(() => !bombBody.activeSelf, 2f));
+        player.ForceFromID = 3;
+        Assert.True(Scene.RunUntil(() => !bombBody.activeSelf, 0.5f));
         Assert.Equal(1, player.Level);
+        Assert.Equal(-1, player.ForceFromID);
         Assert.Equal(1, gm.Record.Explosives);
         Assert.True(player.GetComponent<Rigidbody>().velocity.y > 1f);
         Assert.False(meat.activeSelf);
@@ -187,6 +192,28 @@ public class JobTests
             }
         }
         Assert.True(swung.Count >= 6, string.Join(",", swung));
+
+        // A meat that a rival runs into during its swing is pushed ahead, and eaten at the next touch.
+        var cpu = cpus.First(c => Scene.Get<bool>(c, "OnGround") && c.AgentSwitch);
+        int level = cpu.Level;
+        var meat = Scene.Get<List<GameObject>>(gm.items, "itemPool")[9];
+        cpu.transform.position = new Vector3(-13, 0.4f, 13);
+        cpu.AnimEventAttack();
+        meat.SetActive(true);
+        meat.transform.position = new Vector3(-13, 0.25f, 13);
+        Host.Run(0.2f);
+        Assert.True(meat.activeSelf && Vector3.Distance(meat.transform.position, new Vector3(-13, 0.25f, 13)) > 0.5f);
+        cpu.AnimEventIdle();
+        Assert.True(Scene.RunUntil(() => !meat.activeSelf, 1f));
+        Assert.Equal(level + 1, cpu.Level);
+
+        // A rival resting on the stage's edge walks on.
+        var edge = new Vector3(15.3f, 0.4f, 0);
+        var walker = cpus.First(c => c != cpu && Scene.Get<bool>(c, "OnGround") && c.AgentSwitch);
+        walker.transform.position = edge;
+        gm.pm.CpuRefreshAction();
+        Host.Run(0.5f);
+        Assert.True(Vector3.Distance(edge, walker.transform.position) > 1f, walker.transform.position.ToString());
     }
 
     [Fact]
@@ -323,14 +350,16 @@ public class JobTests
         Scene.Open(1);
         SceneBuilder.LoadBomb();
         var meat = Host.All<Rigidbody>().Single(r => r.CompareTag("Item")).gameObject;
-        Host.Run(5f);
-        Assert.True(meat.activeSelf);
-        Host.Run(2f);
+        var bomb = Host.All<BombHandler>().Single();
+        Host.Run(5.1f);
+        Scene.Do("click Reset");
+        Host.Run(0.4f);
+        Assert.True(meat.activeSelf && bomb.transform.GetChild(0).gameObject.activeSelf);
+        Host.Run(5.5f);
         Assert.False(meat.activeSelf);
         Scene.Do("click Reset");
         Assert.True(meat.activeSelf);
         Assert.Equal(new Vector3(2, 0.25f, 0), meat.transform.position);
-        var bomb = Host.All<BombHandler>().Single();
         Assert.True(bomb.gameObject.activeSelf);
         Assert.Equal(3f, bomb.transform.GetChild(0).position.y, 2);
     }

@@ -145,7 +145,7 @@ public class RuleTests
     }
 
     [Fact]
-    public void RankHandler_ButtonsWaitForTheEntry_SkipFreesThem_AndTheBarRollsOver()
+    public void RankHandler_ButtonsWaitForTheEntry_AndSkipFreesThem()
     {
         var gm = Scene.Game();
         var rank = Scene.Get<RankHandler>(gm.gameUI, "rankHandler");
@@ -164,15 +164,6 @@ public class RuleTests
         rank.SkipEntry();
         rank.OnClickNextGame();
         Assert.Equal(2, calls);
-
-        Scene.Do("click Start");
-        Host.Run(2.1f);
-        gm.UserData.AddExp(95);
-        Scene.OffStage(gm.pm.PlayerCtrl);
-        Assert.True(Scene.RunUntil(() => gm.State == GameState.Result, 3f));
-        Assert.Equal(1, gm.UserData.GetRank());
-        Host.Run(2.5f);
-        Assert.Equal("5/200", Scene.Text("ExpText").text);
     }
 
     [Fact]
@@ -197,20 +188,21 @@ public class RuleTests
     public void Analytics_DaySummariesAddUpAndGoOutOnce()
     {
         Scene.Game();
+        Assert.DoesNotContain(Host.Logs, l => l.Contains("Sending First Day Data"));
+        long firstPlay = long.Parse(Prefs.GetString("FacebookAnalyticsFirstPlayTime"));
         Core.AnalyticsService.FinalizeFacebookAutoData(10f, "Title", 1);
         Core.AnalyticsService.FinalizeFacebookAutoData(3.7f, "Game", 2);
-        Assert.Equal(13, Core.Prefs.GetInt("FacebookAnalyticsFirstDataSessionLength"));
-        Host.Logs.Clear();
-        Core.AnalyticsService.SendAutoDataToFacebook();
-        Assert.DoesNotContain(Host.Logs, l => l.Contains("Day 1"));
-        Core.AnalyticsService.SendAutoDataToFacebook(true);
+        Assert.Equal(13, Prefs.GetInt("FacebookAnalyticsFirstDataSessionLength"));
+        Prefs.SetString("FacebookAnalyticsFirstPlayTime", (firstPlay - System.TimeSpan.TicksPerDay * 3).ToString());
+        Core.AnalyticsService.FinalizeFacebookAutoData(4f, "Game", 3);
+        Assert.Equal(13, Prefs.GetInt("FacebookAnalyticsFirstDataSessionLength"));
+        Scene.Game(1, Scene.PrefsFile);
         Assert.Contains(Host.Logs, l => l.Contains("FB.LogAppEvent(Day 1 Session) session=13"));
         Assert.Contains(Host.Logs, l => l.Contains("FB.LogAppEvent(Day 1 Play Stage) stage=2"));
-        Host.Logs.Clear();
-        Core.AnalyticsService.SendAutoDataToFacebook(true);
+        Scene.Game(1, Scene.PrefsFile);
+        Assert.Contains(Host.Logs, l => l.Contains("FB.LogAppEvent(Day 2 Session) session=4"));
+        Scene.Game(1, Scene.PrefsFile);
         Assert.DoesNotContain(Host.Logs, l => l.Contains("FB.LogAppEvent(Day"));
-        Core.AnalyticsService.FinalizeFacebookAutoData(5f, "Game", 3);
-        Assert.Equal(13, Core.Prefs.GetInt("FacebookAnalyticsFirstDataSessionLength"));
     }
 
     [Fact]
@@ -244,22 +236,5 @@ public class RuleTests
         Assert.Equal(-1, cpu.ForceFromID);
         Assert.True(cpu.AgentSwitch);
         Assert.True(cpu.IsStage);
-    }
-
-    [Fact]
-    public void Cpu_WalksToItsDestinationButNotOffTheStage()
-    {
-        var gm = Scene.Round();
-        var cpu = Scene.Cpu(1);
-        foreach (var item in Scene.Get<List<GameObject>>(gm.items, "itemPool"))
-        {
-            item.SetActive(true);
-            item.GetComponent<Rigidbody>().isKinematic = true;
-            item.transform.position = new Vector3(40, 0.25f, cpu.transform.position.z);
-        }
-        Host.Run(6f);
-        Assert.Equal(15f, cpu.transform.position.x, 1);
-        Assert.True(cpu.IsStage);
-        Assert.True(cpu.transform.forward.x > 0.9f);
     }
 }

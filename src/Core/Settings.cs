@@ -1,14 +1,17 @@
 namespace Core
 {
 	/// <summary>
-	/// Typed settings over Prefs. Longs are kept as text, since the prefs hold no 64-bit ints.
+	/// Typed settings over Prefs. Longs are kept as text, since the prefs hold no 64-bit ints; a long not saved yet is stored with its default.
 	/// </summary>
 	public static class Settings
 	{
 		public static long Load(string key, long defaultValue)
 		{
 			long value;
-			return long.TryParse(Prefs.GetString(key), out value) ? value : defaultValue;
+			if (long.TryParse(Prefs.GetString(key), out value)) return value;
+			// A key not saved yet keeps its default, so the first launch records the first play time.
+			if (!Prefs.HasKey(key)) Prefs.SetString(key, defaultValue.ToString());
+			return defaultValue;
 		}
 
 		public static bool Load(string key, bool defaultValue)

@@ -128,7 +128,7 @@ namespace UnityEngine
     public static class Physics
     {
         const float Gravity = -9.81f;
-        const float Touch = 0.01f;
+        internal const float Touch = 0.01f;
         const float Friction = 10f;
         internal static readonly Dictionary<(int, int), (Collider, Collider)> contacts = new Dictionary<(int, int), (Collider, Collider)>();
 
@@ -144,23 +144,60 @@ namespace UnityEngine
             var colliders = ActiveColliders();
             var solids = colliders.Where(c => !c.isTrigger).ToLookup(c => c.attachedRigidbody);
             var statics = solids[null].ToList();
-            foreach (var rb in Host.components.OfType<Rigidbody>().ToList())
+            var bodies = Host.components.OfType<Rigidbody>().Where(rb => !rb.HasBodyAbove()).ToList();
+            foreach (var rb in bodies)
             {
-                if (rb.destroyed || rb.isKinematic || !rb.gameObject.activeInHierarchy || rb.HasBodyAbove()) continue;
+                if (!Free(rb)) continue;
                 if (rb.useGravity) rb.velocity += new Vector3(0, Gravity * dt, 0);
                 rb.velocity *= Mathf.Clamp01(1f - rb.drag * dt);
                 rb.transform.position += rb.velocity * dt;
                 Rest(rb, solids[rb].ToList(), statics, dt);
             }
             SendContacts(colliders);
+            var solidBodies = bodies.Where(Free).Select(rb => (rb, own: solids[rb].Where(c => c.Active).ToList())).Where(p => p.own.Count > 0).ToList();
+            if (Separate(solidBodies)) SendContacts(ActiveColliders());
+        }
+
+        static bool Free(Rigidbody rb) { return !rb.destroyed && !rb.isKinematic && rb.gameObject.activeInHierarchy; }
+
+        static Bounds Box(List<Collider> own)
+        {
+            Bounds b = own[0].bounds;
+            foreach (var c in own.Skip(1)) b = new Bounds { min = Vector3.Min(b.min, c.bounds.min), max = Vector3.Max(b.max, c.bounds.max) };
+            return b;
+        }
+
+        /// <summary>Two bodies whose solid boxes overlap are pushed apart sideways, along the axis of least overlap, just past touching; the lighter moves further. Says whether any moved, as their contacts then end.</summary>
+        static bool Separate(List<(Rigidbody rb, List<Collider> own)> bodies)
+        {
+            var boxes = bodies.Select(p => Box(p.own)).ToArray();
+            bool moved = false;
+            for (int i = 0; i < bodies.Count; i++)
+            {
+                for (int j = i + 1; j < bodies.Count; j++)
+                {
+                    Bounds a = boxes[i], b = boxes[j];
+                    float right = b.max.x - a.min.x, left = a.max.x - b.min.x, front = b.max.z - a.min.z, back = a.max.z - b.min.z;
+                    if (Math.Min(right, left) <= 0 || Math.Min(front, back) <= 0 || a.min.y >= b.max.y || b.min.y >= a.max.y) continue;
+                    Vector3 push = Math.Min(right, left) < Math.Min(front, back) ? new Vector3(right < left ? right : -left, 0, 0) : new Vector3(0, 0, front < back ? front : -back);
+                    push += push.normalized * 2 * Touch;
+                    Rigidbody one = bodies[i].rb, other = bodies[j].rb;
+                    float share = other.mass / (one.mass + other.mass);
+                    one.transform.position += push * share;
+                    other.transform.position -= push * (1 - share);
+                    boxes[i] = new Bounds { min = a.min + push * share, max = a.max + push * share };
+                    boxes[j] = new Bounds { min = b.min - push * (1 - share), max = b.max - push * (1 - share) };
+                    moved = true;
+                }
+            }
+            return moved;
         }
 
         /// <summary>A body on a solid collider without a Rigidbody is pushed out of it, stops falling and slides to a halt.</summary>
         static void Rest(Rigidbody rb, List<Collider> own, List<Collider> statics, float dt)
         {
             if (own.Count == 0) return;
-            Bounds b = own[0].bounds;
-            foreach (var c in own.Skip(1)) b = new Bounds { min = Vector3.Min(b.min, c.bounds.min), max = Vector3.Max(b.max, c.bounds.max) };
+            Bounds b = Box(own);
             foreach (var s in statics)
             {
                 Bounds g = s.bounds;
@@ -243,7 +280,7 @@ namespace UnityEngine
 
 namespace UnityEngine.AI
 {
-    /// <summary>Walks its object on x/z toward the destination, facing the way it goes, never off the Ground colliders' tops.</summary>
+    /// <summary>Walks its object on x/z toward the destination, facing the way it goes, while its box stands on a Ground collider's top, never off that top.</summary>
     public class NavMeshAgent : Behaviour
     {
         public float speed = 3.5f;
@@ -284,7 +321,8 @@ namespace UnityEngine.AI
                 to.y = 0;
                 float distance = to.magnitude;
                 if (distance < 0.05f) { agent.hasPath = false; continue; }
-                var under = grounds.Where(g => pos.x >= g.min.x && pos.x <= g.max.x && pos.z >= g.min.z && pos.z <= g.max.z).ToList();
+                Bounds box = agent.GetComponent<Collider>().bounds;
+                var under = grounds.Where(g => box.min.x < g.max.x && g.min.x < box.max.x && box.min.z < g.max.z && g.min.z < box.max.z && box.min.y >= g.max.y - Physics.Touch).ToList();
                 if (under.Count == 0) continue;
                 Vector3 next = pos + to / distance * Math.Min(agent.speed * dt, distance);
                 Bounds g0 = under[0];
