@@ -168,7 +168,10 @@ public class BombHandler : MonoBehaviour
     // 爆風と衝撃波を発生.
     private void ExplosionForce()
     {
-        Vector3 _center = area.transform.position;
+        // Taken from the bomb, flattened to y 0 as the area is, since the area stops following a
+        // bomb that has left the ground.
+        Vector3 _bombPos = bomb.transform.position;
+        Vector3 _center = new Vector3(_bombPos.x, 0, _bombPos.z);
 
         // Each collider is handled on its own, so an object with several colliders in range gets
         // the callback and impulses once per collider. Only a Rigidbody on the collider's own

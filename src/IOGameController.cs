@@ -74,7 +74,7 @@ public class IOGameController :PlayerController
     {
         // The turn per frame is capped at the agent's angular speed, scaled by frame time, so a
         // far drag still turns the player gradually.
-        float maxSpeed = agent.angularSpeed*Time.deltaTime;
+        float maxSpeed = agent.angularSpeed*Mathf.Deg2Rad*Time.deltaTime;
         var posA = to.transform.position - from.transform.position;
         // Returns when both markers coincide, since LookRotation needs a non-zero direction.
         if(posA.magnitude <= 0) return;

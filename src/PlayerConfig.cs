@@ -72,9 +72,8 @@ public class PlayerConfig
 
 	public float GetAttackSpeed(int level)
 	{
-		// Level maps to 0..1 on the curve, e.g. level 6 of 10 gives 0.5; the top level reaches
-		// only 0.9.
-		float sec = Mathf.Clamp ((level-1) * 1.0f / maxLevel, 0.0f, 1.0f);
+		// Level maps to 0..1 on the curve, e.g. level 4 of 10 gives 0.33 and the top level 1.
+		float sec = Mathf.Clamp ((level-1) * 1.0f / (maxLevel-1), 0.0f, 1.0f);
 
 		return attackSpeed.Evaluate (sec);
 	}

@@ -61,6 +61,9 @@ public class SidePopupHandler : MonoBehaviour
         isDisPlay = false;
         isDisPlayKills = false;
         delayTimer = -1f;
+        kills.Clear();
+        combos.Clear();
+        comboCount = 0;
 
         if (seq != null)
         {
@@ -156,7 +159,8 @@ public class SidePopupHandler : MonoBehaviour
         combos.Clear();
         comboCount = 0;
 
-        StartCoroutine(DoEntry(isKills));
+        // Started by name, as StopCoroutine("DoEntry") stops only a coroutine started that way.
+        StartCoroutine("DoEntry", isKills);
     }
 
     IEnumerator DoEntry(bool isKills)

@@ -231,7 +231,8 @@ public class TailHandler : MonoBehaviour
             return nowTail;
         }
 
-        newTail = nowTail;
+        // A local, so a length change that is still pending keeps its level.
+        int cutTail = nowTail;
         Joint target = null;
         // The loop runs from the tip down and keeps overwriting, so the segment nearest the body
         // wins.
@@ -240,11 +241,11 @@ public class TailHandler : MonoBehaviour
             target = nakaArray[i];
             if (target.gameObject.activeSelf && Vector3.Distance(from, target.transform.position) < radius)
             {
-                newTail = i + 1;
+                cutTail = i + 1;
             }
         }
 
-        return newTail;
+        return cutTail;
     }
 
     public void SetTail(int level = 1)

@@ -132,7 +132,8 @@ public class JobTests
         var meat = Scene.Get<List<GameObject>>(gm.items, "itemPool")[9];
         Host.Run(4.1f);
         Assert.Equal(3, bombs.Count(b => b.gameObject.activeSelf));
-        // Fighters walking by push the bomb and eat meat, so the meat and the player are put beside it as it swells.
+        // Fighters walking by push the bomb and eat meat, so the meat and the player are put beside it as it swells
+        // and the rivals far from it.
         var bombBody = bomb.transform.GetChild(0).gameObject;
         Assert.True(Scene.RunUntil(() => Scene.Get<ParticleSystem>(bomb, "psLine").gameObject.activeSelf, 1f));
         var at = bombBody.transform.position;
@@ -140,6 +141,7 @@ public class JobTests
         meat.SetActive(true);
         meat.transform.position = new Vector3(at.x + 1, 0.25f, at.z + 2);
         player.transform.position = new Vector3(at.x - 2, 0.4f, at.z);
+        for (int n = 1; n <= 7; n++) Scene.Cpu(n).transform.position = new Vector3(-13, 0.4f, 2f * n - 8);
         player.Data.Level = 3;
         player.GetComponent<TailHandler>().UpdateTail(3);
         player.ForceFromID = 3;

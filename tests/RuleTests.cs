@@ -15,7 +15,7 @@ public class RuleTests
         Assert.Equal(1f, config.GetTailLength(1));
         Assert.Equal(5f, config.GetTailLength(5));
         Assert.Equal(1f, config.GetAttackSpeed(1));
-        Assert.Equal(1.5f, config.GetAttackSpeed(6), 3);
+        Assert.Equal(2f, config.GetAttackSpeed(10));
         Assert.Equal(2f, config.GetAttackSpeed(30));
         Assert.Equal(40f, config.GetForceFactor(0));
         Assert.Equal(50f, config.GetForceFactor(5));
@@ -108,6 +108,18 @@ public class RuleTests
         tail.UpdateTail(4);
         Assert.Equal(4, tail.CutoffTail(at + new Vector3(20, 0, 0), 5));
         Assert.Equal(1, tail.CutoffTail(at, 5));
+
+        // A blast that cuts a grown tail short of the body plays no grow pulse.
+        gm.pm.PlayerCtrl.Data.Level = 5;
+        tail.SetTail(5);
+        Host.Run(1f);
+        var body = Scene.Get<Rigidbody>(tail, "body").transform;
+        var segments = Scene.Get<HingeJoint[]>(tail, "nakaArray");
+        segments[2].transform.position = segments[3].transform.position = at + new Vector3(0, 5, 0);
+        gm.pm.PlayerCtrl.ExplosiveHandler(at + new Vector3(0, 5, 0), 0.3f);
+        Assert.Equal(3, gm.pm.PlayerCtrl.Level);
+        Host.Run(0.1f);
+        Assert.Equal(1f, body.localScale.x, 3);
     }
 
     [Fact]
@@ -134,7 +146,13 @@ public class RuleTests
     public void BombHandler_TriggerExplodesAfterTheSwell()
     {
         var gm = Scene.Round();
-        var bomb = Scene.DropBomb(gm, 0, new Vector3(0, 3, 0));
+        // The bomb is knocked out over the edge, where the area stops following it; the blast goes
+        // off where the bomb is, far from the player.
+        var bomb = Scene.DropBomb(gm, 0, new Vector3(14, 3, 0));
+        Host.RunFrame();
+        bomb.transform.GetChild(0).position = new Vector3(24, 3, 0);
+        gm.pm.PlayerCtrl.transform.position = new Vector3(12, 0.4f, 0);
+        Host.RunFrame();
         bomb.Trigger();
         var psBomb = Scene.Get<ParticleSystem>(bomb, "psBomb");
         Host.Run(0.25f);
@@ -142,6 +160,7 @@ public class RuleTests
         Host.Run(0.1f);
         Assert.True(psBomb.isPlaying);
         Assert.False(bomb.transform.GetChild(0).gameObject.activeSelf);
+        Assert.Equal(0, gm.Record.Explosives);
     }
 
     [Fact]
