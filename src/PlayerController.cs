@@ -21,17 +21,17 @@ public class PlayerController : MonoBehaviour
 	public bool IsPlayer { get { return isPlayer; } }
 	public bool IsCPU { get { return !isPlayer; } }
 
-	private bool isAgentOff = false;
+	private bool isAgentOn = false;
 	/// <summary>
 	/// Player agents stay disabled whatever the value; only CPUs steer with the NavMeshAgent.
 	/// Knockback sets this false so physics can move the body.
 	/// </summary>
 	public bool AgentSwitch
 	{
-		get { return isAgentOff; }
+		get { return isAgentOn; }
 		set 
 		{ 
-			isAgentOff = value;
+			isAgentOn = value;
 			agent.enabled = IsPlayer ? false : value;
 		}
 	}
