@@ -614,13 +614,11 @@ public class PlayerController : MonoBehaviour
 					return;
 				}
 
-				var b =  pc.IsAttack;
-
 				pc.TriggerEffectHit (edge);
 
 				// If both are swinging, each knocks the other back by the opponent's level and
 				// records the other as attacker.
-				if (b)
+				if (pc.IsAttack)
 				{
 					pc.ApplyForce (edge, this.Level);
 					pc.IsFromPlayer = IsPlayer;

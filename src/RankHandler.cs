@@ -265,13 +265,12 @@ public class RankHandler : MonoBehaviour
             seq.reset();
         }
 
-        var tArray = textArray;
         var tLen = 8;
         var tInx = 0;
         for (int i = 0; i < tLen; i++)
         {
             tInx = (tLen - 1) - i;
-            var obj = tArray[tInx].transform.parent.gameObject;
+            var obj = textArray[tInx].transform.parent.gameObject;
             LeanTween.cancel(obj);
             obj.transform.localPosition = Vector3.zero;
         }
@@ -314,19 +313,10 @@ public class RankHandler : MonoBehaviour
         seq.append(() =>
         {
             objLayout.SetActive(true);
-            {
-                var tObj = textTitle.transform.parent.gameObject;
-                tObj.SetActive(false);
-            }
+            textTitle.transform.parent.gameObject.SetActive(false);
             imgTitle.color = isVictory ? colorVictory : colorRingout;
-            {
-                var tObj = btnNextGame.gameObject;
-                tObj.SetActive(false);
-            }
-            {
-                var tObj = btnNoThanks.gameObject;
-                tObj.SetActive(false);
-            }
+            btnNextGame.gameObject.SetActive(false);
+            btnNoThanks.gameObject.SetActive(false);
 
             ShowExp();
         });
@@ -342,24 +332,15 @@ public class RankHandler : MonoBehaviour
         // slide to finish.
         seq.append(0.5f + easeTime);
         seq.append(() => {
-            {
-                var tObj = textTitle.transform.parent.gameObject;
-                tObj.SetActive(true);
-            }
+            textTitle.transform.parent.gameObject.SetActive(true);
         });
         seq.append(ScaleIn(textTitle.transform.parent.gameObject));
         seq.append(() => {
-            {
-                var tObj = btnNextGame.gameObject;
-                tObj.SetActive(true);
-            }
+            btnNextGame.gameObject.SetActive(true);
         });
         seq.append(ScaleIn(btnNextGame.gameObject));
         seq.append(() => {
-            {
-                var tObj = btnNoThanks.gameObject;
-                tObj.SetActive(true);
-            }
+            btnNoThanks.gameObject.SetActive(true);
         });
         seq.append(ScaleIn(btnNoThanks.gameObject));
         // The exp count is started here but not awaited. Control comes back right after the

@@ -183,16 +183,13 @@ public class SidePopupHandler : MonoBehaviour
 		Vector2 vIn = new Vector2(editSize.x * 0.5f, editSize.y * -0.5f);
 		Vector2 vOut = ((editSize * -0.5f) + offsetImage);
 
-		RectTransform rt = rectBase;
-		float time = easeTime;
-
-		LeanTween.cancel(rt);
+		LeanTween.cancel(rectBase);
 		rectBase.anchoredPosition = vIn;
 
 		seq = LeanTween.sequence(true);
-		seq.append(LeanTween.move(rt, vOut, time).setEase(entryEaseType));
+		seq.append(LeanTween.move(rectBase, vOut, easeTime).setEase(entryEaseType));
         seq.append(displayTime);
-		seq.append(LeanTween.move(rt, vIn, 0.5f).setEase(outEaseType));
+		seq.append(LeanTween.move(rectBase, vIn, 0.5f).setEase(outEaseType));
 
 		// ここに非表示にするメッセージを発行する
 		seq.append(() =>
