@@ -4,8 +4,8 @@ using Core.Data;
 using UnityEngine;
 using Xunit;
 
-/// <summary>One test for each job in JOBS.md, run through the start's scene and its commands.</summary>
-public class JobTests
+/// <summary>One test for each thing the game does, run through the start's scene and its commands.</summary>
+public class PlayTests
 {
     [Fact]
     public void Title_ShowsStartAndSavedNameAndHidesTheRivals()
